@@ -222,8 +222,9 @@ namespace OlympusNDT.Instrumentation.Wpf
         }
 
         /// <summary>
-        /// A Double property with the reported name is written directly. Any other name, including
-        /// one with no matching property, is marked stale. Every name is notified either way.
+        /// A writable Double property with the reported name is written directly. Any other name,
+        /// including a read-only property or one with no matching property, is marked stale. Every
+        /// name is notified either way.
         /// </summary>
         public void ApplyAdjustments(IAdjustedParameterCollection adjustmentFeedback)
         {
@@ -232,7 +233,7 @@ namespace OlympusNDT.Instrumentation.Wpf
                 IAdjustedParameter adjustedParameter = adjustmentFeedback.GetAdjustedParameter(i);
                 String adjustedName = adjustedParameter.GetParameterName();
                 PropertyInfo adjustedProperty = this.GetType().GetProperty(adjustedName);
-                if (adjustedProperty?.PropertyType == typeof(Double))
+                if (adjustedProperty?.PropertyType == typeof(Double) && adjustedProperty.CanWrite)
                 {
                     lock (_adjustmentsLock)
                     {

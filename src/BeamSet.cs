@@ -105,7 +105,7 @@ namespace OlympusNDT.Instrumentation.Wpf {
         public virtual IAmplitudeSettings.AscanDataSize AscanDataSize 
         {
             // The setter sends the value to the device and applies the returned feedback, which
-            // can rewrite other Double properties or mark others for re-read.
+            // can rewrite other writable Double properties or mark others for re-read.
             get => AdjustedProperty(ref this._beamsetAscanDataSize, _adjustableObject.GetAscanDataSize);
             set => SetPropertyAdjustments(ref this._beamsetAscanDataSize, value, _adjustableObject.SetAscanDataSize);
         }

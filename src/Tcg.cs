@@ -77,9 +77,10 @@ namespace OlympusNDT.Instrumentation.Wpf
 
         private void RefreshTcgPointCollection()
         {
-            // Detached so loading the instrument's existing points does not add them to the
-            // instrument again; points are appended to whatever _TcgPoints already holds.
+            // Detached so clearing the local points keeps them on the instrument, and loading the
+            // instrument's points does not add them to the instrument again.
             _TcgPoints.CollectionChanged -= TcgPoints_CollectionChanged;
+            _TcgPoints.Clear();
             using (ITcgPointCollection tcgColl = _tcg.GetTcgPointCollection())
             {              
                 uint colCount = tcgColl.GetCount();
