@@ -44,5 +44,22 @@ namespace Instrumentation.Wpf.Tests
                 Assert.Empty(manager.Devices);
             }
         }
+
+        /// <summary>
+        /// A second handler on the address would add two devices for the second find.
+        /// </summary>
+        [Fact]
+        public void ASecondStartOnTheSameAddressRestartsItsDiscovery()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            using (DeviceManager manager = new DeviceManager())
+            {
+                manager.StartDiscovery("127.0.0.1");
+                WaitForDevices(manager, 1);
+                manager.StartDiscovery("127.0.0.1");
+                WaitForDevices(manager, 2);
+                Assert.Equal(2, manager.Devices.Count);
+            }
+        }
     }
 }
