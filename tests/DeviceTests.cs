@@ -51,7 +51,7 @@ namespace Instrumentation.Wpf.Tests
             Environment.SetEnvironmentVariable("FIRMWARE_PACKAGES", folder);
             try
             {
-                Device device = Discover(out IDevice instrument);
+                Device device = Discover(out _);
                 Assert.Throws<KeyNotFoundException>(device.DeployPackage);
             }
             finally
