@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using OlympusNDT.Instrumentation.NET;
 using OlympusNDT.Instrumentation.Wpf;
 using Xunit;
@@ -10,18 +11,31 @@ namespace Instrumentation.Wpf.Tests
     {
         /// <summary>
         /// Waits, bounded, until the manager holds count devices, then lets the discovery loop,
-        /// which goes on past its thread's Join, end before the manager is disposed.
+        /// which goes on past its thread's Join, end before the manager is disposed. The waits
+        /// hold no thread, since the loop and its handler run on the thread pool.
         /// </summary>
-        internal static void WaitForDevices(DeviceManager manager, int count)
+        internal static async Task WaitForDevices(DeviceManager manager, int count)
         {
-            SpinWait.SpinUntil(() => manager.Devices.Count >= count, TimeSpan.FromSeconds(5));
-            Thread.Sleep(200);
+            for (int i = 0; i < 100 && manager.Devices.Count < count; ++i)
+            {
+                await Task.Delay(50);
+            }
+            await Task.Delay(200);
+        }
+
+        /// <summary>
+        /// A desktop program starts discovery on its dispatcher's context; a plain one stands in
+        /// for it, set anew since a test goes on after an await without it.
+        /// </summary>
+        private static void StartDiscovery(DeviceManager manager, string ipAddress)
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            manager.StartDiscovery(ipAddress);
         }
 
         [Fact]
-        public void StartDiscoveryAddsTheInstrumentAtTheAddress()
+        public async Task StartDiscoveryAddsTheInstrumentAtTheAddress()
         {
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             string serial;
             using (DiscoverResult result = IDeviceDiscovery.Create("127.0.0.1").Discover())
             {
@@ -30,8 +44,8 @@ namespace Instrumentation.Wpf.Tests
 
             using (DeviceManager manager = new DeviceManager())
             {
-                manager.StartDiscovery("127.0.0.1");
-                WaitForDevices(manager, 1);
+                StartDiscovery(manager, "127.0.0.1");
+                await WaitForDevices(manager, 1);
                 Device device = Assert.Single(manager.Devices);
                 Assert.Equal("127.0.0.1", device.AddressIPv4);
                 Assert.Equal(serial, device.SerialNumber);
@@ -39,8 +53,8 @@ namespace Instrumentation.Wpf.Tests
 
             using (DeviceManager manager = new DeviceManager())
             {
-                manager.StartDiscovery("");
-                Thread.Sleep(200);
+                StartDiscovery(manager, "");
+                await Task.Delay(200);
                 Assert.Empty(manager.Devices);
             }
         }
@@ -49,15 +63,14 @@ namespace Instrumentation.Wpf.Tests
         /// A second handler on the address would add two devices for the second find.
         /// </summary>
         [Fact]
-        public void ASecondStartOnTheSameAddressRestartsItsDiscovery()
+        public async Task ASecondStartOnTheSameAddressRestartsItsDiscovery()
         {
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             using (DeviceManager manager = new DeviceManager())
             {
-                manager.StartDiscovery("127.0.0.1");
-                WaitForDevices(manager, 1);
-                manager.StartDiscovery("127.0.0.1");
-                WaitForDevices(manager, 2);
+                StartDiscovery(manager, "127.0.0.1");
+                await WaitForDevices(manager, 1);
+                StartDiscovery(manager, "127.0.0.1");
+                await WaitForDevices(manager, 2);
                 Assert.Equal(2, manager.Devices.Count);
             }
         }
