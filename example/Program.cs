@@ -26,8 +26,6 @@ namespace Instrumentation.Wpf.Example
             });
             manager.StartDiscovery(address);
             SpinWait.SpinUntil(() => manager.Devices.Count > 0, TimeSpan.FromSeconds(5));
-            // The discovery loop goes on briefly after the device appears.
-            Thread.Sleep(200);
             if (manager.Devices.Count == 0)
             {
                 Console.WriteLine($"No instrument found at {address}.");

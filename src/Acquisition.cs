@@ -59,8 +59,12 @@ namespace OlympusNDT.Instrumentation.Wpf {
             }
 
             // The join happens outside the lock because the loop takes the lock on every cycle;
-            // joining while holding it would never return.
-            this._acquisitionProcess?.Join();
+            // joining while holding it would never return. A thread left unstarted by a failed
+            // Play has nothing to join, and a handler that stops runs on the thread itself.
+            if (this._acquisitionProcess?.IsAlive == true && this._acquisitionProcess != Thread.CurrentThread)
+            {
+                this._acquisitionProcess.Join();
+            }
 
             this._acquisitionProcess = null;   
         }   
@@ -98,7 +102,7 @@ namespace OlympusNDT.Instrumentation.Wpf {
         /// WaitForData runs under the lock, so Stop waits for the current wait to return. TIMEOUT
         /// results are not delivered but are still disposed.
         /// </summary>
-        private async void Raise() {
+        private void Raise() {
             while (true) {
 
                 IAcquisition.WaitForDataResult result = null;
@@ -116,9 +120,9 @@ namespace OlympusNDT.Instrumentation.Wpf {
                 {
                     if (result.status != IAcquisition.WaitForDataResult.Status.TIMEOUT)
                     {
-                        // Handlers run on a thread pool thread, not the caller's thread. The await
-                        // means the result is disposed only after the handlers return.
-                        await System.Threading.Tasks.Task.Run(() => CycleDataReceived?.Invoke(this, result));
+                        // Handlers run on this thread, not the caller's thread, so the result is
+                        // disposed only after they return and Stop's join waits for them.
+                        CycleDataReceived?.Invoke(this, result);
                     }
                 }
                 finally
@@ -131,6 +135,8 @@ namespace OlympusNDT.Instrumentation.Wpf {
 
         public void Dispose()
         {
+            // The delivery loop ends before the acquisition it calls is released.
+            Stop();
             this._acquisition.Dispose();
         }
     }

@@ -160,7 +160,8 @@ namespace OlympusNDT.Instrumentation.Wpf {
         [Category("Filters")]
         public virtual IDigitalBandPassFilter DigitalBandPassFilter
         {
-            get => _disposableDigitalBandPassFilter ?? _disposableFilterSettings.GetDigitalBandPassFilter();
+            // Fetched once and kept, so Dispose releases the one handle taken.
+            get => _disposableDigitalBandPassFilter ??= _disposableFilterSettings.GetDigitalBandPassFilter();
         }
 
         [Category("Filters")]

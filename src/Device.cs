@@ -46,7 +46,8 @@ namespace OlympusNDT.Instrumentation.Wpf {
 
         /// <summary>
         /// Keeps every package that supports the device platform, keyed by name. A duplicate name
-        /// replaces the earlier entry, and the last match scanned becomes the selection.
+        /// replaces the earlier entry, which is disposed, and the last match scanned becomes the
+        /// selection.
         /// Unsupported packages, and those whose query throws, are disposed.
         /// </summary>
         private void SetupFirmwarePackages() {
@@ -62,6 +63,7 @@ namespace OlympusNDT.Instrumentation.Wpf {
                         firmwarePackage = firmwarePackageCollection.GetFirmwarePackage(k);
                         if (firmwarePackage.Support(platform)) { 
                             var name = firmwarePackage.GetName();
+                            _firmwarePackages.GetValueOrDefault(name)?.Dispose();
                             _firmwarePackages[name] = firmwarePackage;
                             _firmwarePackage = name;
                         } else {

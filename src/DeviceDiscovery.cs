@@ -35,7 +35,7 @@ namespace OlympusNDT.Instrumentation.Wpf
             _deviceDiscovery = null;
         }
 
-        private async void Run(object parameter)
+        private void Run(object parameter)
         {
             var taskFactory = parameter as TaskFactory;
             DiscoverResult.Status status = DiscoverResult.Status.DiscoveredDevice;
@@ -47,12 +47,13 @@ namespace OlympusNDT.Instrumentation.Wpf
                 {
                     if (result.status == DiscoverResult.Status.DiscoveredDevice)
                     {
-                        // Awaiting the handler keeps the result undisposed until it has run; it is
-                        // disposed right after.
-                        await taskFactory.StartNew(() =>
+                        // Waiting for the handler keeps the result undisposed until it has run; it
+                        // is disposed right after, and Stop's join waits for it. A handler detached
+                        // while the result was queued is not called.
+                        taskFactory.StartNew(() =>
                         {
-                            DeviceDiscovered.Invoke(this, result);
-                        });
+                            DeviceDiscovered?.Invoke(this, result);
+                        }).Wait();
                     }
                     status = result.status;
                 }

@@ -49,8 +49,8 @@ namespace OlympusNDT.Instrumentation.Wpf
         {
             foreach(DeviceDiscovery deviceDisco in _discoveries.Values)
             {
-                // The handler is detached before disposing so no device is added while discoveries
-                // stop.
+                // The handler is detached before disposing so no device found later is added while
+                // discoveries stop; one already being added is waited for, and disposed below.
                 deviceDisco.DeviceDiscovered -= Discovery_DeviceDiscovered;
                 deviceDisco.Dispose();
             }

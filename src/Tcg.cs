@@ -78,8 +78,13 @@ namespace OlympusNDT.Instrumentation.Wpf
         private void RefreshTcgPointCollection()
         {
             // Detached so clearing the local points keeps them on the instrument, and loading the
-            // instrument's points does not add them to the instrument again.
+            // instrument's points does not add them to the instrument again. The dropped points
+            // are released.
             _TcgPoints.CollectionChanged -= TcgPoints_CollectionChanged;
+            foreach (TcgPoint tcgPoint in _TcgPoints)
+            {
+                tcgPoint.Dispose();
+            }
             _TcgPoints.Clear();
             using (ITcgPointCollection tcgColl = _tcg.GetTcgPointCollection())
             {              
@@ -102,12 +107,14 @@ namespace OlympusNDT.Instrumentation.Wpf
             {
                 SetPropertyEx(ref _tcgType, value, (t) =>
                 {
-                    IAdjustedParameterCollection unused = _tcg.SetTcgType(t);
-                    // A type change can alter point parameters; when any come back the local
-                    // points are reloaded.
-                    if (unused.GetCount() > 0)
+                    using (IAdjustedParameterCollection unused = _tcg.SetTcgType(t))
                     {
-                        RefreshTcgPointCollection();
+                        // A type change can alter point parameters; when any come back the local
+                        // points are reloaded.
+                        if (unused.GetCount() > 0)
+                        {
+                            RefreshTcgPointCollection();
+                        }
                     }
                 });
             }

@@ -8,26 +8,38 @@ namespace Instrumentation.Wpf.Tests
 {
     public class AcquisitionTests
     {
+        /// <summary>
+        /// A handler takes a while, so Stop and Dispose come while one is under way; neither
+        /// returns before it ends, and no cycle is delivered after them.
+        /// </summary>
         [Fact]
-        public void PlayDeliversCycleDataUntilStop()
+        public void PlayDeliversCycleDataUntilStopOrDispose()
         {
             DeviceTests.Discover(out IDevice instrument).DeployPackage();
-            using (Acquisition acquisition = new Acquisition(instrument))
+            Acquisition acquisition = new Acquisition(instrument);
+            int cycles = 0;
+            acquisition.CycleDataReceived += (s, result) => { Thread.Sleep(20); Interlocked.Increment(ref cycles); };
+            Action playUntilACycleIsDelivered = () =>
             {
-                int cycles = 0;
-                acquisition.CycleDataReceived += (s, result) => Interlocked.Increment(ref cycles);
-
+                int before = Volatile.Read(ref cycles);
                 acquisition.Play();
-                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref cycles) > 0, TimeSpan.FromSeconds(2)));
-                acquisition.Stop();
-
-                Assert.Equal("STOPPED", acquisition.AcquisitionState);
-                // A delivery already under way may still end after Stop.
-                Thread.Sleep(100);
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref cycles) > before, TimeSpan.FromSeconds(2)));
+            };
+            Action assertNoMoreCycles = () =>
+            {
                 int delivered = Volatile.Read(ref cycles);
-                Thread.Sleep(300);
+                Thread.Sleep(200);
                 Assert.Equal(delivered, Volatile.Read(ref cycles));
-            }
+            };
+
+            playUntilACycleIsDelivered();
+            acquisition.Stop();
+            Assert.Equal("STOPPED", acquisition.AcquisitionState);
+            assertNoMoreCycles();
+
+            playUntilACycleIsDelivered();
+            acquisition.Dispose();
+            assertNoMoreCycles();
         }
 
         [Fact]
@@ -52,12 +64,16 @@ namespace Instrumentation.Wpf.Tests
         }
 
         [Fact]
-        public void PlayBeforeAnyDeploymentThrows()
+        public void PlayBeforeAnyDeploymentThrowsAndPlayAfterItWorks()
         {
-            DeviceTests.Discover(out IDevice instrument);
+            Device device = DeviceTests.Discover(out IDevice instrument);
             using (Acquisition acquisition = new Acquisition(instrument))
             {
                 Assert.Throws<InvalidOperationException>(acquisition.Play);
+
+                device.DeployPackage();
+                acquisition.Play();
+                acquisition.Stop();
             }
         }
     }

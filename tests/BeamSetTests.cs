@@ -23,6 +23,8 @@ namespace Instrumentation.Wpf.Tests
                 Assert.Equal(ITimeSettings.SamplingDecimationFactor.Four, timeSettings.GetSamplingDecimationFactor());
                 Assert.NotEqual(before, timeSettings.GetAscanSamplingResolution());
                 Assert.Equal(timeSettings.GetAscanSamplingResolution(), beamSet.AscanSamplingResolution);
+                // The filter handle is taken once, so Dispose releases every one handed out.
+                Assert.Same(beamSet.DigitalBandPassFilter, beamSet.DigitalBandPassFilter);
             }
         }
 

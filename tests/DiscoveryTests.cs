@@ -10,9 +10,8 @@ namespace Instrumentation.Wpf.Tests
     public class DiscoveryTests
     {
         /// <summary>
-        /// Waits, bounded, until the manager holds count devices, then lets the discovery loop,
-        /// which goes on past its thread's Join, end before the manager is disposed. The waits
-        /// hold no thread, since the loop and its handler run on the thread pool.
+        /// Waits, bounded, until the manager holds count devices. The waits hold no thread, since
+        /// the handler runs on the thread pool.
         /// </summary>
         internal static async Task WaitForDevices(DeviceManager manager, int count)
         {
@@ -20,7 +19,6 @@ namespace Instrumentation.Wpf.Tests
             {
                 await Task.Delay(50);
             }
-            await Task.Delay(200);
         }
 
         /// <summary>
@@ -72,6 +70,34 @@ namespace Instrumentation.Wpf.Tests
                 StartDiscovery(manager, "127.0.0.1");
                 await WaitForDevices(manager, 2);
                 Assert.Equal(2, manager.Devices.Count);
+            }
+        }
+
+        /// <summary>
+        /// Disposing the manager while a found device is being added waits for it, and a found
+        /// device whose handler is gone, as once the manager detached it, is dropped.
+        /// </summary>
+        [Fact]
+        public async Task DisposeWaitsForAHandlerUnderWayAndAFindWithNoHandlerIsDropped()
+        {
+            TaskCompletionSource adding = new TaskCompletionSource();
+            DeviceManager manager = new DeviceManager();
+            manager.SetDeviceInstanciator((device) =>
+            {
+                adding.TrySetResult();
+                Thread.Sleep(100);
+                return new Device(device);
+            });
+            StartDiscovery(manager, "127.0.0.1");
+            await adding.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            manager.Dispose();
+            Assert.Single(manager.Devices);
+
+            using (DeviceDiscovery discovery = new DeviceDiscovery())
+            {
+                SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+                discovery.Start("127.0.0.1");
+                await Task.Delay(200);
             }
         }
     }

@@ -8,6 +8,20 @@ namespace Instrumentation.Wpf.Tests
 {
     public class TcgTests
     {
+        /// <summary>
+        /// Tells whether the curve released it.
+        /// </summary>
+        private class DisposedPoint : TcgPoint
+        {
+            public bool Disposed;
+
+            public override void Dispose()
+            {
+                this.Disposed = true;
+                base.Dispose();
+            }
+        }
+
         private readonly IBeamSet _instrument = new IBeamSet("Test", 1, 0);
         private readonly Tcg _tcg;
         private readonly ITcgPointCollection _instrumentPoints;
@@ -50,12 +64,14 @@ namespace Instrumentation.Wpf.Tests
         [Fact]
         public void ATypeChangeThatLowersGainsReloadsTheCurveOnce()
         {
+            DisposedPoint dropped = new DisposedPoint { Position = 100, Gain = 1000 };
             this._tcg._TcgPoints.Add(new TcgPoint { Position = 0, Gain = 6 });
-            this._tcg._TcgPoints.Add(new TcgPoint { Position = 100, Gain = 1000 });
+            this._tcg._TcgPoints.Add(dropped);
             double before = this._tcg._TcgPoints[1].Gain;
 
             this._tcg.Type = ITcg.Type.Digital;
 
+            Assert.True(dropped.Disposed);
             Assert.Equal(2, this._tcg._TcgPoints.Count);
             Assert.True(this._tcg._TcgPoints[1].Gain < before);
             for (uint i = 0; i < 2; ++i)
