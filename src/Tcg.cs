@@ -47,9 +47,9 @@ namespace OlympusNDT.Instrumentation.Wpf
                             // The instrument may adjust the requested position and gain;
                             // ApplyAdjustments copies the values it actually used back into the
                             // point.
-                            using (IAdjustedParameterCollection table = tcgPointCollection.AddTcgPointEx(tcgPoint.Position, tcgPoint.Gain))
+                            using (IAdjustedParameterCollection adjustmentFeedback = tcgPointCollection.AddTcgPointEx(tcgPoint.Position, tcgPoint.Gain))
                             {
-                                ulong index = table.GetObjectKey();
+                                ulong index = adjustmentFeedback.GetObjectKey();
                                 // A key of uint.MaxValue means the point was not added; returning
                                 // skips the remaining new items too, and the failed point keeps no
                                 // instrument object and is not tracked.
@@ -59,7 +59,7 @@ namespace OlympusNDT.Instrumentation.Wpf
                                 }
                                 ITcgPoint point = tcgPointCollection.GetTcgPoint((uint)index);
                                 tcgPoint.SetTcgPoint(point);
-                                tcgPoint.ApplyAdjustments(table);
+                                tcgPoint.ApplyAdjustments(adjustmentFeedback);
                             }
                             // Tracked so the added points can be disposed along with the curve.
                             _disposableTcgPoints.Add(tcgPoint);
@@ -107,11 +107,11 @@ namespace OlympusNDT.Instrumentation.Wpf
             {
                 SetPropertyEx(ref _tcgType, value, (t) =>
                 {
-                    using (IAdjustedParameterCollection unused = _tcg.SetTcgType(t))
+                    using (IAdjustedParameterCollection adjustmentFeedback = _tcg.SetTcgType(t))
                     {
                         // A type change can alter point parameters; when any come back the local
                         // points are reloaded.
-                        if (unused.GetCount() > 0)
+                        if (adjustmentFeedback.GetCount() > 0)
                         {
                             RefreshTcgPointCollection();
                         }
