@@ -75,8 +75,7 @@ namespace OlympusNDT.Instrumentation.Wpf {
             {
                 lock (_acquisitionLock)
                 {
-                    IAcquisition.State state = this._acquisition.GetState();
-                    return state.ToString();
+                    return this._acquisition.GetState().ToString();
                 }
             }
 

@@ -57,8 +57,7 @@ namespace OlympusNDT.Instrumentation.Wpf
                                 {
                                     return;
                                 }
-                                ITcgPoint point = tcgPointCollection.GetTcgPoint((uint)index);
-                                tcgPoint.SetTcgPoint(point);
+                                tcgPoint.SetTcgPoint(tcgPointCollection.GetTcgPoint((uint)index));
                                 tcgPoint.ApplyAdjustments(adjustmentFeedback);
                             }
                             // Tracked so the added points can be disposed along with the curve.
@@ -101,7 +100,7 @@ namespace OlympusNDT.Instrumentation.Wpf
         {
             get
             {
-                return _tcgType.HasValue ? (ITcg.Type)_tcgType : (ITcg.Type)_tcg.GetTcgType();
+                return _tcgType.HasValue ? (ITcg.Type)_tcgType : _tcg.GetTcgType();
             }
             set
             {
